@@ -81,7 +81,7 @@ namespace Fingerprint.PageView
                 {
                     ShowFingerStep(step);
                 }
-                result = FPManagerAPI.CSGetImage((int)VariableList.nAddr);
+                result = FPManagerAPI.CSGetImage(VariableList.nAddr);
                 // After a good capture bgetimageOK is false, so a finger still on the sensor
                 // (result 0) is not counted again; the step is redrawn and polled until the finger
                 // lifts.
@@ -105,7 +105,7 @@ namespace Fingerprint.PageView
                             ShowFingerStep(step);
                         }
                     }
-                    result = FPManagerAPI.CSGetImage((int)VariableList.nAddr);// 獲取影像    
+                    result = FPManagerAPI.CSGetImage(VariableList.nAddr);// 獲取影像    
 
                     // Results -1, -2 and 1 abort the whole enrollment; the error popup is skipped
                     // when the stop flag caused the exit.
@@ -144,7 +144,7 @@ namespace Fingerprint.PageView
                 k = step;
                 // Each capture goes into the buffer numbered by its step, 1 to 10. On failure step
                 // is not advanced, so the same position is captured again.
-                result = FPManagerAPI.CSGenChar((int)VariableList.nAddr, k);
+                result = FPManagerAPI.CSGenChar(VariableList.nAddr, k);
                 if (result != 0)
                 {
                     if (!Dispatcher.CheckAccess())
@@ -175,7 +175,7 @@ namespace Fingerprint.PageView
                     {
                         ShowFingerStep(step);
                     }
-                    result = FPManagerAPI.CSRegModule((int)VariableList.nAddr);
+                    result = FPManagerAPI.CSRegModule(VariableList.nAddr);
                     if (result != 0)
                     {
                         // A merge or store failure restarts from the first capture, so every
@@ -187,7 +187,7 @@ namespace Fingerprint.PageView
                     {
                         // The merged template is stored from buffer 1 into the free slot found
                         // above.
-                        result = FPManagerAPI.CSStoreChar((int)VariableList.nAddr, 1, empidx);
+                        result = FPManagerAPI.CSStoreChar(VariableList.nAddr, 1, empidx);
                         if (result != 0)
                         {
                             step = 1;

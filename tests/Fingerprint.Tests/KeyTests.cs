@@ -1,0 +1,127 @@
+using System;
+using System.IO;
+using System.Text;
+using Fingerprint.Util;
+using Xunit;
+
+namespace Fingerprint.Tests
+{
+	/// <summary>
+	/// The key's jobs through FPManagerAPIHelper and FPManagerAPI on the stand-in (stubs/SynoAPIEx).
+	/// </summary>
+	public class KeyTests : IDisposable
+	{
+		public KeyTests()
+		{
+			File.Delete("keys.txt");
+			File.Delete("sensor.txt");
+			Assert.Equal(VariableList.PS_OK, FPManagerAPIHelper.OpenDevice());
+			FPManagerAPIHelper.DeleteAllFinger(1);
+			FPManagerAPIHelper.ResetUserAuthInfo(5);
+		}
+
+		public void Dispose()
+		{
+			FPManagerAPIHelper.CloseDevice();
+			File.Delete("keys.txt");
+			File.Delete("sensor.txt");
+		}
+
+		/// <summary>
+		/// Enrols as FingerInputView does: ten captures into buffers 1 to 10, merged and stored.
+		/// </summary>
+		private static void Enrol(string finger, int slot)
+		{
+			File.WriteAllText("sensor.txt", finger);
+			for (int k = 1; k <= 10; k++)
+			{
+				Assert.Equal(VariableList.PS_OK, FPManagerAPI.CSGetImage(VariableList.nAddr));
+				Assert.Equal(VariableList.PS_OK, FPManagerAPI.CSGenChar(VariableList.nAddr, k));
+			}
+			Assert.Equal(VariableList.PS_OK, FPManagerAPI.CSRegModule(VariableList.nAddr));
+			Assert.Equal(VariableList.PS_OK, FPManagerAPI.CSStoreChar(VariableList.nAddr, 1, slot));
+			File.Delete("sensor.txt");
+		}
+
+		private static byte[] IndexTable()
+		{
+			var table = new byte[32];
+			Assert.Equal(VariableList.PS_OK, FPManagerAPIHelper.ReadIndexTable(0, table));
+			return table;
+		}
+
+		[Fact]
+		public void EnrolledFingerIsCountedAndMarkedInIndexTable()
+		{
+			Enrol("alice", 1);
+
+			Assert.Equal(1, FPManagerAPIHelper.GetFingerCount());
+			Assert.Equal(1, ByteOperateHelper.GetAddressValue(IndexTable(), 1));
+			Assert.Equal(0, ByteOperateHelper.GetAddressValue(IndexTable(), 0));
+		}
+
+		[Fact]
+		public void DeleteFingerRemovesOnlyThatSlot()
+		{
+			Enrol("alice", 1);
+			Enrol("bob", 2);
+
+			Assert.Equal(VariableList.PS_OK, FPManagerAPIHelper.DeleteFinger(1, 1));
+
+			Assert.Equal(1, FPManagerAPIHelper.GetFingerCount());
+			Assert.Equal(0, ByteOperateHelper.GetAddressValue(IndexTable(), 1));
+			Assert.Equal(1, ByteOperateHelper.GetAddressValue(IndexTable(), 2));
+		}
+
+		[Fact]
+		public void DeleteAllFingerEmptiesTheKey()
+		{
+			Enrol("alice", 1);
+			Enrol("bob", 2);
+			Enrol("carol", 9);
+
+			FPManagerAPIHelper.DeleteAllFinger(1);
+
+			Assert.Equal(0, FPManagerAPIHelper.GetFingerCount());
+			Assert.Equal(new byte[32], IndexTable());
+		}
+
+		[Fact]
+		public void AdminFlagIsWrittenWithoutLosingTheOthers()
+		{
+			FPManagerAPIHelper.WriteUserAuthInfo(1, 1, 5);
+			FPManagerAPIHelper.WriteUserAuthInfo(9, 1, 5);
+			FPManagerAPIHelper.WriteUserAuthInfo(1, 0, 5);
+
+			Assert.Equal(0, FPManagerAPIHelper.ReadUserAuthInfoStatus(5, 1));
+			Assert.Equal(1, FPManagerAPIHelper.ReadUserAuthInfoStatus(5, 9));
+		}
+
+		[Fact]
+		public void LanguageIsWrittenToPage3()
+		{
+			Assert.Equal(VariableList.PS_OK, FPManagerAPIHelper.WriteLanguageInfo(1, 3));
+
+			Assert.Equal(1, FPManagerAPIHelper.ReadUserAuthInfo(3)[0]);
+		}
+
+		[Fact]
+		public void CallsWithoutAKeyDoNotReachTheDevice()
+		{
+			FPManagerAPIHelper.CloseDevice();
+			File.WriteAllText("keys.txt", "0");
+
+			Assert.NotEqual(VariableList.PS_OK, FPManagerAPIHelper.OpenDevice());
+			Assert.Equal(0, FPManagerAPIHelper.GetDeviceNumber());
+			Assert.Equal(VariableList.PS_NOT_OPEN_DEVICE, FPManagerAPI.CSGetImage(VariableList.nAddr));
+			Assert.Equal(0, FPManagerAPIHelper.GetFingerCount());
+			Assert.Equal(new byte[32], FPManagerAPIHelper.ReadUserAuthInfo(5));
+		}
+
+		[Fact]
+		public void AESDecryptGivesNullOnABadLength()
+		{
+			Assert.Null(FPManagerAPIHelper.AESDecrypt(new byte[31], new byte[16]));
+		}
+	}
+}
