@@ -287,6 +287,8 @@ namespace Fingerprint.PageView
             {
                 return;
             }
+            //清除此槽位的管理者權限
+            FPManagerAPIHelper.WriteUserAuthInfo(_DeleteCellTag, 0, 5);
 
             //刪除此帳號名稱
             _xmlHelper.RemoveUserInfo(_DeleteCellTag.ToString());

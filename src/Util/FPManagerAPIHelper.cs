@@ -124,11 +124,9 @@ namespace Fingerprint.Util
 		public static int ReadAdminCount()
 		{
 			int adminCount = 0;
-			byte[] UserContent = new byte[32];
+			byte[] UserContent = ReadUserAuthInfo(5);
 
-			ReadIndexTable(0, UserContent);
-
-			// Counts set bits in the page 0 index table, so the result ranges from 0 to 256.
+			// Counts set bits in the page 5 administrator flags, so the result ranges from 0 to 256.
 			var i = new BitArray(UserContent);
 
 			for (int j = 0; j < i.Count; j++)

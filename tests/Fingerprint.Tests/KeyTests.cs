@@ -98,6 +98,18 @@ namespace Fingerprint.Tests
 		}
 
 		[Fact]
+		public void AdminCountCountsAdministratorsNotFingers()
+		{
+			Enrol("alice", 1);
+			Enrol("bob", 2);
+			Assert.Equal(0, FPManagerAPIHelper.ReadAdminCount());
+
+			FPManagerAPIHelper.WriteUserAuthInfo(1, 1, 5);
+
+			Assert.Equal(1, FPManagerAPIHelper.ReadAdminCount());
+		}
+
+		[Fact]
 		public void LanguageIsWrittenToPage3()
 		{
 			Assert.Equal(VariableList.PS_OK, FPManagerAPIHelper.WriteLanguageInfo(1, 3));
