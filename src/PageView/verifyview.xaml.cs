@@ -83,6 +83,21 @@ namespace Fingerprint.PageView
                     }
                 }
 
+                //搜尋指紋所在的ID
+                int score;
+                rst = FPManagerAPI.CSSearch(VariableList.nAddr, VariableList.CHAR_BUFFER_A, 0, VariableList.g_iMBMax, out ID, out score);
+                if (rst != 0)
+                {
+                    if (!Dispatcher.CheckAccess())
+                    {
+                        Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)ShowError);
+                    }
+                    else
+                    {
+                        ShowError();
+                    }
+                }
+
                 _sw.Reset();
                 _sw.Start();
 

@@ -117,6 +117,39 @@ namespace Fingerprint.Tests
 			Assert.Equal(1, FPManagerAPIHelper.ReadUserAuthInfo(3)[0]);
 		}
 
+		/// <summary>
+		/// The search and page 6 check that VerifyView.J_gSearch makes with the finger on the sensor.
+		/// </summary>
+		private static int Verify(string finger, out string passMsg)
+		{
+			int ID, score;
+			File.WriteAllText("sensor.txt", finger);
+			Assert.Equal(VariableList.PS_OK, FPManagerAPI.CSGetImage(VariableList.nAddr));
+			Assert.Equal(VariableList.PS_OK, FPManagerAPI.CSGenChar(VariableList.nAddr, VariableList.CHAR_BUFFER_A));
+			int rst = FPManagerAPI.CSSearch(VariableList.nAddr, VariableList.CHAR_BUFFER_A, 0, VariableList.g_iMBMax, out ID, out score);
+
+			byte[] plain = FPManagerAPIHelper.AESDecrypt(FPManagerAPIHelper.ReadUserAuthInfo(6), new byte[16]);
+			passMsg = Encoding.UTF8.GetString(plain, Math.Min(plain[0], (byte)12), 4);
+			return rst == VariableList.PS_OK ? ID : -1;
+		}
+
+		[Fact]
+		public void AdministratorIsFoundAtHisSlotAndUnknownFingerIsNot()
+		{
+			Enrol("alice", 1);
+			Enrol("bob", 2);
+			FPManagerAPIHelper.WriteUserAuthInfo(2, 1, 5);
+			string passMsg;
+
+			int ID = Verify("bob", out passMsg);
+			Assert.Equal(2, ID);
+			Assert.Equal("Pass", passMsg);
+			Assert.Equal(1, FPManagerAPIHelper.ReadUserAuthInfoStatus(5, ID));
+
+			Assert.Equal(-1, Verify("mallory", out passMsg));
+			Assert.DoesNotContain("Pass", Encoding.ASCII.GetString(FPManagerAPIHelper.AESDecrypt(FPManagerAPIHelper.ReadUserAuthInfo(6), new byte[16])));
+		}
+
 		[Fact]
 		public void CallsWithoutAKeyDoNotReachTheDevice()
 		{
