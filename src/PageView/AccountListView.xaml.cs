@@ -171,6 +171,7 @@ namespace Fingerprint.PageView
 
                     //-------------依區塊找到管理者button-----------------------
                     var btnAdmin = (Button)block.FindName("btnAdmin_" + xCntr);
+                    btnAdmin.Tag = i;
 
                     //-------------依區塊找到button，顯示刪除btn-----------------------
                     var btn = (Button)block.FindName("btnDelete_" + xCntr);
@@ -359,6 +360,7 @@ namespace Fingerprint.PageView
                 }
                 else
                 {
+                    FPManagerAPIHelper.WriteUserAuthInfo(index, 0, 5);
                     selectBtn.Background = Common.BitmapToImageBrush(Properties.Resources.btn_admin_out);
                 }
             }
