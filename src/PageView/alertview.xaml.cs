@@ -34,6 +34,15 @@ namespace Fingerprint.PageView
             {
                 _delWork();
             }
+            Close();
+        }
+
+        /// <summary>
+        /// 使用者按下關閉
+        /// </summary>
+        private void btnClose_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
         }
         #endregion
 
