@@ -239,26 +239,28 @@ int PSReadIndexTable(void *hHandle, unsigned int nAddr, int nPage, unsigned char
 	return PS_OK;
 }
 
-int PSReadInfo(void *hHandle, unsigned int nAddr, int nPage, unsigned char *UserContent)
+static int check_page(void *hHandle, int nPage, unsigned char *UserContent)
 {
 	int ret = check(hHandle);
-	if (ret != PS_OK)
-		return ret;
-	if (UserContent == NULL || nPage < 0 || nPage >= PAGES)
-		return PS_PARAM_ERR;
-	memcpy(UserContent, info[nPage], PAGE_SIZE);
-	return PS_OK;
+	if (ret == PS_OK && (UserContent == NULL || nPage < 0 || nPage >= PAGES))
+		ret = PS_PARAM_ERR;
+	return ret;
+}
+
+int PSReadInfo(void *hHandle, unsigned int nAddr, int nPage, unsigned char *UserContent)
+{
+	int ret = check_page(hHandle, nPage, UserContent);
+	if (ret == PS_OK)
+		memcpy(UserContent, info[nPage], PAGE_SIZE);
+	return ret;
 }
 
 int PSWriteInfo(void *hHandle, unsigned int nAddr, int nPage, unsigned char *UserContent)
 {
-	int ret = check(hHandle);
-	if (ret != PS_OK)
-		return ret;
-	if (UserContent == NULL || nPage < 0 || nPage >= PAGES)
-		return PS_PARAM_ERR;
-	memcpy(info[nPage], UserContent, PAGE_SIZE);
-	return PS_OK;
+	int ret = check_page(hHandle, nPage, UserContent);
+	if (ret == PS_OK)
+		memcpy(info[nPage], UserContent, PAGE_SIZE);
+	return ret;
 }
 
 int PSTemplateNum(void *hHandle, unsigned int nAddr, int *iMbNum)
