@@ -43,28 +43,24 @@ static char buffers[BUFFERS + 1][FEATURE_SIZE];
 static int handle_token;
 static int is_open;
 
-/* First line of a file in the current directory, trimmed; empty when missing. */
-static void read_line(const char *name, char *out, size_t size)
+/* First line of a file in the current directory, trimmed; empty and 0 returned when missing. */
+static int read_line(const char *name, char *out, size_t size)
 {
 	FILE *f = fopen(name, "r");
 	out[0] = '\0';
 	if (f == NULL)
-		return;
+		return 0;
 	if (fgets(out, (int)size, f) == NULL)
 		out[0] = '\0';
 	fclose(f);
 	out[strcspn(out, "\r\n")] = '\0';
+	return 1;
 }
 
 static int keys_plugged(void)
 {
 	char text[16];
-	FILE *f = fopen("keys.txt", "r");
-	if (f == NULL)
-		return 1;
-	fclose(f);
-	read_line("keys.txt", text, sizeof text);
-	return atoi(text);
+	return read_line("keys.txt", text, sizeof text) ? atoi(text) : 1;
 }
 
 static int check(void *hHandle)
