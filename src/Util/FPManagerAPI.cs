@@ -215,6 +215,7 @@ namespace Fingerprint.Util
                 // The door close uses pHandle, so it has to run before the handle is closed.
                 CSIS917Close();
                 iRet = PSCloseDeviceEx(pHandle);
+                pHandle = IntPtr.Zero;
             }
             return iRet;
         }

@@ -81,7 +81,7 @@ namespace Fingerprint.Util
 			{
 				if (i[j] == true)
 				{
-					DeleteFinger(j, page);
+					DeleteFinger(j, 1);
 				}
 			}
 		}

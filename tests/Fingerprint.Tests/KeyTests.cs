@@ -84,6 +84,10 @@ namespace Fingerprint.Tests
 
 			Assert.Equal(0, FPManagerAPIHelper.GetFingerCount());
 			Assert.Equal(new byte[32], IndexTable());
+
+			Enrol("alice", 1);
+			FPManagerAPIHelper.DeleteAllFinger(0);
+			Assert.Equal(0, FPManagerAPIHelper.GetFingerCount());
 		}
 
 		[Fact]
@@ -154,6 +158,7 @@ namespace Fingerprint.Tests
 		public void CallsWithoutAKeyDoNotReachTheDevice()
 		{
 			FPManagerAPIHelper.CloseDevice();
+			Assert.Equal(0, new FPManagerAPI().CSCloseDeviceEx());
 			File.WriteAllText("keys.txt", "0");
 
 			Assert.NotEqual(VariableList.PS_OK, FPManagerAPIHelper.OpenDevice());
