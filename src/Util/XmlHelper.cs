@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Xml;
@@ -205,8 +206,8 @@ namespace Fingerprint.Util
                     // set file permission as default
                     oldFile.Attributes = FileAttributes.Normal;
 
-                    //陣列跑回圈選出要刪除的item
-                    foreach (XmlNode node in nodeList)
+                    //陣列跑回圈選出要刪除的item (先複製清單，邊刪邊走會在第一筆後停止)
+                    foreach (XmlNode node in nodeList.Cast<XmlNode>().ToList())
                     {
                         //取得目標的parent，<User>
                         XmlNode parentNode = node.ParentNode;
@@ -253,7 +254,18 @@ namespace Fingerprint.Util
                     }
                 }
 
+                var oldFile = new FileInfo(_FileName);
+
+                // set file permission as default
+                oldFile.Attributes = FileAttributes.Normal;
+
                 _xmlDoc.Save(_FileName);
+
+                // set file permission to hidden
+                if (_IsHidden)
+                {
+                    oldFile.Attributes = FileAttributes.Hidden;
+                }
             }
             catch
             {
