@@ -19,6 +19,9 @@ namespace Fingerprint.Util
 	/// </summary>
 	public class Common
 	{
+		[System.Runtime.InteropServices.DllImport("gdi32.dll")]
+		private static extern bool DeleteObject(IntPtr hObject);
+
 		#region   Bitmap和ImageBrush相互转化
 		/// <summary>  
 		/// Convert Bitmap to ImageBrush  
@@ -26,12 +29,14 @@ namespace Fingerprint.Util
 		public static ImageBrush BitmapToImageBrush(Bitmap bitmap)
 		{
 			// GetHbitmap makes a GDI copy, so the WPF source no longer depends on the managed
-			// Bitmap.
+			// Bitmap. The GDI handle is freed once the pixels are copied.
+			IntPtr hBitmap = bitmap.GetHbitmap();
 			BitmapSource b = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-				bitmap.GetHbitmap(),
+				hBitmap,
 				IntPtr.Zero,
 				Int32Rect.Empty,
 				BitmapSizeOptions.FromEmptyOptions());
+			DeleteObject(hBitmap);
 
 			// The caller's bitmap is disposed here and must not be used after this call.
 			bitmap.Dispose();
@@ -74,6 +79,7 @@ namespace Fingerprint.Util
 				// OnLoad decodes everything during EndInit, so the stream can be disposed by the
 				// using block. Freeze then lets the image cross threads.
 				bitmap.Save(ms, bitmap.RawFormat);
+				ms.Position = 0;
 				bitmapImage.BeginInit();
 				bitmapImage.StreamSource = ms;
 				bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
@@ -105,9 +111,9 @@ namespace Fingerprint.Util
 		/// <returns></returns>
 		public static Bitmap BytesToBitmap(byte[] bytes)
 		{
+			// GDI+ reads the stream for the bitmap's whole life, so it is left open.
 			MemoryStream stream = new MemoryStream(bytes);
 			Bitmap bmp = new Bitmap(stream);
-			stream.Close();
 			return bmp;
 		}
 		/// <summary>
@@ -118,9 +124,10 @@ namespace Fingerprint.Util
 		public static byte[] BitmapImageToBytes(BitmapImage bmp)
 		{
 			byte[] bytes = null;
-			Stream stream = bmp.StreamSource;
-			// Requires a BitmapImage built from a stream, such as one from BytesToBitmapImage. The
-			// stream is rewound because decoding may have left it at the end.
+			// A BitmapImage built from a stream, such as one from BytesToBitmapImage, is read from
+			// that stream; one loaded from a URI, as GetImageSource gives, from the application's
+			// resources. The stream is rewound because decoding may have left it at the end.
+			Stream stream = bmp.StreamSource ?? Application.GetResourceStream(bmp.UriSource).Stream;
 			stream.Position = 0;
 			// Disposing the reader closes the image's StreamSource, so the image cannot be read
 			// this way a second time.
