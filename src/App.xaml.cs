@@ -15,15 +15,16 @@ namespace Fingerprint
             bool noDoublePlay;
             // noDoublePlay is true only when this call created the named mutex, and only then does
             // the app run.
+            // A second instance quits at once instead of waiting on the first one's mutex.
             var applicationMutex = new System.Threading.Mutex(false, "FingerprintUniqueName", out noDoublePlay);
-            applicationMutex.WaitOne();
             if (noDoublePlay)
             {
+                applicationMutex.WaitOne();
                 Fingerprint.App app = new Fingerprint.App();
                 app.InitializeComponent();
                 app.Run();
+                applicationMutex.ReleaseMutex();
             }
-            applicationMutex.ReleaseMutex();
         }
     }
 }
