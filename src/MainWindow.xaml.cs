@@ -261,7 +261,9 @@ namespace Fingerprint
                 }
                 else
                 {
-                    if (_IsActive == true)
+                    // Only a single reader is opened: an unrelated device (no reader) or the
+                    // multiple-device alert leaves the current view as it is.
+                    if (_IsActive == true && sanDevice == 1)
                     {
                         _IsActive = false;
                         // Called on the WMI thread; OpenDevice marshals each view change to the
@@ -374,7 +376,7 @@ namespace Fingerprint
             }
             catch
             {
-
+                Dispatcher.Invoke(DispatcherPriority.Normal, new Action(OpenDeviceErrorView));
             }
         }
         #endregion
@@ -448,6 +450,7 @@ namespace Fingerprint
         private void OpenDeviceErrorView(object myObject, EventArgs myEventArgs)
         {
             _IsActive = false;
+            _OpenErrorTimer.Stop();
             _InsertEventHandler.Dispose();
             _RemoveEventHandler.Dispose();
             FPManagerAPIHelper.CloseDevice();
@@ -480,6 +483,7 @@ namespace Fingerprint
         }
         private void OpenResetView()
         {
+            _IsActive = false;
             DisposeOldView();
             Frame gridFrame = new Frame();
             ResetView gridView = new ResetView();
