@@ -168,6 +168,11 @@ namespace Fingerprint.PageView
                     {
                         iName.Text = _userInfoAry[i.ToString()];
                     }
+                    else
+                    {
+                        // 無名稱時清空，以免留下此區塊上一個帳號的名稱
+                        iName.Text = string.Empty;
+                    }
 
                     //-------------依區塊找到管理者button-----------------------
                     var btnAdmin = (Button)block.FindName("btnAdmin_" + xCntr);
@@ -253,8 +258,8 @@ namespace Fingerprint.PageView
             var tag1 = Convert.ToString((sender as System.Windows.Controls.Button).Tag);
             var intIndex = Common.Parse(tag1, 0);
 
-            // Only indexes above 0 go on.
-            if (intIndex > 0)
+            // Every slot, 0 included, can be deleted.
+            if (intIndex >= 0)
             {
                 //是管理者& 超過一個管理者 可刪除
                 if (FPManagerAPIHelper.ReadAdminCount() > 1 || FPManagerAPIHelper.ReadUserAuthInfoStatus(5, intIndex) == 0 || FPManagerAPIHelper.GetFingerCount() <= 1)
