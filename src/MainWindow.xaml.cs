@@ -86,7 +86,7 @@ namespace Fingerprint
                         {
                             if (FPManagerAPIHelper.ReadAdminCount() > 0)
                             {
-                                OpenVertifyView();
+                                OpenVerifyView();
                             }
                             else
                             {
@@ -342,11 +342,11 @@ namespace Fingerprint
                         {
                             if (!Dispatcher.CheckAccess())//不同次執行緒
                             {
-                                Dispatcher.Invoke(DispatcherPriority.Normal, new Action(OpenVertifyView));
+                                Dispatcher.Invoke(DispatcherPriority.Normal, new Action(OpenVerifyView));
                             }
                             else
                             {
-                                OpenVertifyView();
+                                OpenVerifyView();
                             }
                         }
                         else
@@ -417,7 +417,7 @@ namespace Fingerprint
         /// <summary>
         /// 開啟<see cref="VerifyView"/>
         /// </summary>
-        private void OpenVertifyView()
+        private void OpenVerifyView()
         {
             _IsActive = false;
             DisposeOldView();

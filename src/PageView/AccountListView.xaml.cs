@@ -19,7 +19,7 @@ namespace Fingerprint.PageView
         /// </summary>
         private Dictionary<string, string> _userInfoAry = new Dictionary<string, string>();
         private XmlHelper _xmlHelper = null;
-        private System.Windows.Forms.Timer _backVertifyTimer;
+        private System.Windows.Forms.Timer _backVerifyTimer;
         /// <summary>
         /// Holds the slot chosen in BtnDelete_Click, because the confirm callback takes no
         /// arguments.
@@ -50,7 +50,7 @@ namespace Fingerprint.PageView
             //取得userInfo.xml內容
             _xmlHelper.LoadData();
 
-            CnangeLanguageIcon();
+            ChangeLanguageIcon();
 
             StartManagerTimeout();
 
@@ -61,7 +61,7 @@ namespace Fingerprint.PageView
             LoadUserList();
         }
 
-        private void CnangeLanguageIcon()
+        private void ChangeLanguageIcon()
         {
             var setting = Properties.Settings.Default.DefaultCulture;
             if (setting != null)
@@ -86,10 +86,10 @@ namespace Fingerprint.PageView
         {
             // A Windows Forms timer ticks on the UI thread, so BackToVerify can replace the page
             // content directly. 300000 ms is five minutes.
-            _backVertifyTimer = new System.Windows.Forms.Timer();
-            _backVertifyTimer.Tick += new EventHandler(BackToVerify);
-            _backVertifyTimer.Interval = 300000; // 300000毫秒 == 5分鐘
-            _backVertifyTimer.Start();
+            _backVerifyTimer = new System.Windows.Forms.Timer();
+            _backVerifyTimer.Tick += new EventHandler(BackToVerify);
+            _backVerifyTimer.Interval = 300000; // 300000毫秒 == 5分鐘
+            _backVerifyTimer.Start();
         }
 
         /// <summary>
@@ -228,7 +228,7 @@ namespace Fingerprint.PageView
         /// <summary>
         /// 加入帳號
         /// </summary>
-        private void BtnAddAccout_Click(object sender, RoutedEventArgs e)
+        private void BtnAddAccount_Click(object sender, RoutedEventArgs e)
         {
             if (FPManagerAPIHelper.GetFingerCount() >= VariableList.MaxFingerCount)
             {
@@ -247,7 +247,7 @@ namespace Fingerprint.PageView
             Content = frame;
 
             // Stops the timeout so it cannot navigate away from the finger input page.
-            _backVertifyTimer.Stop();
+            _backVerifyTimer.Stop();
         }
 
         /// <summary>
@@ -265,7 +265,7 @@ namespace Fingerprint.PageView
                 if (FPManagerAPIHelper.ReadAdminCount() > 1 || FPManagerAPIHelper.ReadUserAuthInfoStatus(5, intIndex) == 0 || FPManagerAPIHelper.GetFingerCount() <= 1)
                 {
                     _DeleteCellTag = intIndex;
-                    new AlertView(new AlertView.Del(DelteAction))
+                    new AlertView(new AlertView.Del(DeleteAction))
                     {
                         alertText = { Text = Application.Current.FindResource("CheckDelete").ToString() },
                         Top = Application.Current.MainWindow.Top + 100,
@@ -282,7 +282,7 @@ namespace Fingerprint.PageView
         /// <summary>
         /// 執行刪除帳號
         /// </summary>
-        private void DelteAction()
+        private void DeleteAction()
         {
             var ret = 1;
 
@@ -307,7 +307,7 @@ namespace Fingerprint.PageView
         /// <summary>
         /// 刪除全部帳號
         /// </summary>
-        private void BtnDeleteAccoutAll_Click(object sender, RoutedEventArgs e)
+        private void BtnDeleteAccountAll_Click(object sender, RoutedEventArgs e)
         {
             new AlertView(new AlertView.Del(DeleteAllAction))
             {
@@ -338,7 +338,7 @@ namespace Fingerprint.PageView
         /// </summary>
         private void BtnLanguage_Click(object sender, RoutedEventArgs e)
         {
-            new LanguageSelectView(new LanguageSelectView.Del(CnangeLanguageIcon))
+            new LanguageSelectView(new LanguageSelectView.Del(ChangeLanguageIcon))
             {
                 Top = Application.Current.MainWindow.Top + 100,
                 Left = Application.Current.MainWindow.Left + 40
@@ -377,7 +377,7 @@ namespace Fingerprint.PageView
         }
 
         /// <summary>
-        /// 處理back to vertify event
+        /// 處理back to verify event
         /// </summary>
         public void BackToVerify(object myObject, EventArgs myEventArgs)
         {
@@ -387,7 +387,7 @@ namespace Fingerprint.PageView
 
             // The timer repeats, so it is stopped to keep it from firing again after the page
             // changes.
-            _backVertifyTimer.Stop();
+            _backVerifyTimer.Stop();
         }
         #endregion
 

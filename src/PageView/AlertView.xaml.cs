@@ -50,7 +50,7 @@ namespace Fingerprint.PageView
         /// <summary>
         /// 設定此為多執行緒呼叫關閉 page 檢查
         /// </summary>
-        public void DisalbeCloseButton()
+        public void DisableCloseButton()
         {
             btnClose.Visibility = Visibility.Hidden;
         }

@@ -51,7 +51,7 @@ namespace Fingerprint.PageView
         private void ShowPopupMessage()
         {
             AlertView alertView = new AlertView(ButtonClickAction);
-            alertView.DisalbeCloseButton();
+            alertView.DisableCloseButton();
             alertView.alertText.Text = Application.Current.FindResource("ResetFingerMessage").ToString();
             alertView.Top = Application.Current.MainWindow.Top + 100;
             alertView.Left = Application.Current.MainWindow.Left + 40;

@@ -188,16 +188,16 @@ namespace Fingerprint.PageView
         /// <summary>
         /// 開始重新驗證
         /// </summary>
-        private void RestartVertify()
+        private void RestartVerify()
         {
             //開始驗證動畫
             if (!Dispatcher.CheckAccess())
             {
-                Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)ShowNornal);
+                Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)ShowNormal);
             }
             else
             {
-                ShowNornal();
+                ShowNormal();
             }
 
             ThreadList.RemoveThread(_VerifyThread);
@@ -214,7 +214,7 @@ namespace Fingerprint.PageView
         /// <summary>
         /// 顯示一般驗證圖片
         /// </summary>
-        private void ShowNornal()
+        private void ShowNormal()
         {
             notePhoto.Source = Common.BitmapToBitmapImage(Fingerprint.Properties.Resources.note_finger_1);
             noteMsg.Content = Application.Current.FindResource("PlsEnterAdminFinger");
@@ -236,9 +236,9 @@ namespace Fingerprint.PageView
             }
 
             notePhoto.Source = Common.BitmapToBitmapImage(Fingerprint.Properties.Resources.note_finger_2);
-            noteMsg.Content = Application.Current.FindResource("VertifyFingerError");
+            noteMsg.Content = Application.Current.FindResource("VerifyFingerError");
 
-            new TimeLeft(1, RestartVertify);
+            new TimeLeft(1, RestartVerify);
         }
 
         /// <summary>
@@ -247,7 +247,7 @@ namespace Fingerprint.PageView
         private void ShowSuccess()
         {
             notePhoto.Source = Common.BitmapToBitmapImage(Fingerprint.Properties.Resources.note_finger_3);
-            noteMsg.Content = Application.Current.FindResource("VertifyFingerSuccess");
+            noteMsg.Content = Application.Current.FindResource("VerifyFingerSuccess");
 
             new TimeLeft(1, OpenListViewAction);
         }

@@ -52,12 +52,11 @@ namespace Fingerprint.Util
 		/// 删除一个指纹
 		/// </summary>
 		/// <param name="iFPID">指纹id</param>
+		/// <param name="count">从iFPID起删除的模板数量</param>
 		/// <returns></returns>
-		public static int DeleteFinger(int iFPID, int page)
+		public static int DeleteFinger(int iFPID, int count)
 		{
-			// The second argument goes through as the number of templates to delete starting at
-			// iFPID.
-			return _fpManagerApi.CSDelChar(VariableList.nAddr, iFPID, page);
+			return _fpManagerApi.CSDelChar(VariableList.nAddr, iFPID, count);
 		}
 
 		/// <summary>
