@@ -72,7 +72,6 @@ namespace Fingerprint.PageView
                 var s = name.Split('-');
                 var defLang = s[1].ToLower();
 
-                var overImg = (System.Drawing.Bitmap)Properties.Resources.ResourceManager.GetObject("btn_lang_" + defLang + "_over", global::Fingerprint.Properties.Resources.Culture);
                 var outImg = (System.Drawing.Bitmap)Properties.Resources.ResourceManager.GetObject("btn_lang_" + defLang + "_out", global::Fingerprint.Properties.Resources.Culture);
 
                 btnLanguage.Background = Common.BitmapToImageBrush(outImg);

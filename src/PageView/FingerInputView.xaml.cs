@@ -65,7 +65,6 @@ namespace Fingerprint.PageView
 
             int result = 0;
             int step = 0;
-            int k;
             int N = 10;
             bool isDoneCheck = false;
             bool bgetimageOK = true;
@@ -141,10 +140,9 @@ namespace Fingerprint.PageView
                 {
                     ShowRemoveFinger();
                 }
-                k = step;
                 // Each capture goes into the buffer numbered by its step, 1 to 10. On failure step
                 // is not advanced, so the same position is captured again.
-                result = FPManagerAPI.CSGenChar(VariableList.nAddr, k);
+                result = FPManagerAPI.CSGenChar(VariableList.nAddr, step);
                 if (result != 0)
                 {
                     if (!Dispatcher.CheckAccess())
@@ -199,8 +197,6 @@ namespace Fingerprint.PageView
                             // it is written as the administrator.
                             if (FPManagerAPIHelper.GetFingerCount() == 1)
                             {
-                                byte[] adminTable = new byte[32];
-                                adminTable = ByteOperateHelper.ModifyAddressValue(adminTable, empidx, 1);
                                 FPManagerAPIHelper.WriteUserAuthInfo(empidx, 1, 5);
                             }
                             isDoneCheck = true;
@@ -250,7 +246,7 @@ namespace Fingerprint.PageView
                 }
                 else
                 {
-                    fingerLight.Opacity = ((double)nowStep - 1) * 0.1;
+                    fingerLight.Opacity = (nowStep - 1) * 0.1;
                     stepBar.Source = Common.GetImageSource("/Resource/step_" + (nowStep - 1) + ".png");
                     switch (nowStep)
                     {

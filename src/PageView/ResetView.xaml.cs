@@ -14,8 +14,6 @@ namespace Fingerprint.PageView
     /// </summary>
     public partial class ResetView : Page
     {
-        System.Windows.Forms.Timer _OpenInputTimer;
-
         /// <summary>
         /// 重置所有指紋,清除ID與指紋資料,並進入新增畫面
         /// </summary>

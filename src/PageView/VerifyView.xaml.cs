@@ -3,7 +3,6 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Threading;
-using System.Diagnostics;
 
 using Fingerprint.Util;
 using Fingerprint.Properties;
@@ -42,8 +41,6 @@ namespace Fingerprint.PageView
             {
                 int rst = 1;
                 int ID = 0;
-
-                Stopwatch _sw = new Stopwatch();
 
                 //開始辨識指紋
                 rst = FPManagerAPI.CSGetImage(VariableList.nAddr);
@@ -98,9 +95,6 @@ namespace Fingerprint.PageView
                     }
                 }
 
-                _sw.Reset();
-                _sw.Start();
-
                 //登入檢查拿ID=6來解
                 Byte[] _checkPass = FPManagerAPIHelper.ReadUserAuthInfo(6);
                 
@@ -133,10 +127,6 @@ namespace Fingerprint.PageView
                 {
                     PassMsg = "Fail";
                 }
-                
-                //debug
-                _sw.Stop();
-                String _MilliSecS = _sw.Elapsed.TotalMilliseconds.ToString();
 
                 if (PassMsg == "Pass")
                 {

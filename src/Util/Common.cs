@@ -58,12 +58,10 @@ namespace Fingerprint.Util
 		/// <returns></returns>
 		public static BitmapImage GetImageSource(string path)
 		{
-			System.Windows.Controls.Image current = new System.Windows.Controls.Image();
 			BitmapImage bitmap = new BitmapImage();
 			bitmap.BeginInit();
 			bitmap.UriSource = new Uri(path, UriKind.Relative);
 			bitmap.EndInit();
-			current.Stretch = Stretch.Fill;
 			return bitmap;
 		}
 		/// <summary>

@@ -167,7 +167,7 @@ namespace Fingerprint.Util
             void* hHandle;
             // The handle is stored whatever iRet says, so callers must check the returned status
             // before using the device.
-            int iRet = PSOpenDeviceEx(&hHandle, (int)DEVICE_UDisk, 1, 1, 1, 0);
+            int iRet = PSOpenDeviceEx(&hHandle, DEVICE_UDisk, 1, 1, 1, 0);
             pHandle = (IntPtr)hHandle;
             return iRet;
         }

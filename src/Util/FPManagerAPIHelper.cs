@@ -96,7 +96,7 @@ namespace Fingerprint.Util
 
 			// The status is ignored. When no device is open the native call is skipped and the
 			// zeroed buffer is returned.
-			int result = _fpManagerApi.CSReadInfo(VariableList.nAddr, page, UserContent);
+			_fpManagerApi.CSReadInfo(VariableList.nAddr, page, UserContent);
 
 			return UserContent;
 		}
@@ -111,7 +111,7 @@ namespace Fingerprint.Util
 		{
 			byte[] UserContent = new byte[32];
 
-			int result = _fpManagerApi.CSReadInfo(VariableList.nAddr, page, UserContent);
+			_fpManagerApi.CSReadInfo(VariableList.nAddr, page, UserContent);
 
 			return ByteOperateHelper.GetAddressValue(UserContent, address);
 		}
