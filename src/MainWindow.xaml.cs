@@ -323,7 +323,7 @@ namespace Fingerprint
             try
             {
                 int openDevice = FPManagerAPIHelper.OpenDevice();
-                if (openDevice != 0)
+                if (openDevice != VariableList.PS_OK)
                 {
                     if (!Dispatcher.CheckAccess())//不同次執行緒
                     {
@@ -334,7 +334,7 @@ namespace Fingerprint
                         OpenDeviceErrorView();
                     }
                 }
-                else if (openDevice == 0)
+                else if (openDevice == VariableList.PS_OK)
                 {
                     if (FPManagerAPIHelper.GetFingerCount() > 0)
                     {

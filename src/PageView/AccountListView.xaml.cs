@@ -128,7 +128,7 @@ namespace Fingerprint.PageView
             //讀取index table裡為1的欄位 存入tMask
             int authResult = FPManagerAPIHelper.ReadIndexTable(0, tMask);
             // A non-zero result leaves every block hidden.
-            if (authResult != 0) return;
+            if (authResult != VariableList.PS_OK) return;
 
             //BitArray(tMask) 方便使用narray型態，查看哪個位置是1
             BitArray aMask = new BitArray(tMask);
@@ -288,7 +288,7 @@ namespace Fingerprint.PageView
             //刪除指紋
             ret = FPManagerAPIHelper.DeleteFinger(_DeleteCellTag, 1);
             // On a device error neither the names file nor the list is touched.
-            if (ret != 0)
+            if (ret != VariableList.PS_OK)
             {
                 return;
             }

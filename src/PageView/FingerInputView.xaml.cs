@@ -44,7 +44,7 @@ namespace Fingerprint.PageView
             byte[] empIdxTable = new byte[32];
             // A nonzero result ends enrollment with no message shown.
             int _result = FPManagerAPIHelper.ReadIndexTable(0, empIdxTable);
-            if (_result != 0)
+            if (_result != VariableList.PS_OK)
             {
                 return;
             }
@@ -84,16 +84,16 @@ namespace Fingerprint.PageView
                 // After a good capture bgetimageOK is false, so a finger still on the sensor
                 // (result 0) is not counted again; the step is redrawn and polled until the finger
                 // lifts.
-                if ((result == 0) && (bgetimageOK == false))
+                if ((result == VariableList.PS_OK) && (bgetimageOK == false))
                 {
                     continue;
                 }
-                while (result != 0)
+                while (result != VariableList.PS_OK)
                 {
                     bgetimageOK = true;
-                    // Result 2 keeps polling without redrawing the prompt; any other nonzero
+                    // PS_NO_FINGER keeps polling without redrawing the prompt; any other nonzero
                     // result redraws it first.
-                    if (result != 2)
+                    if (result != VariableList.PS_NO_FINGER)
                     {
                         if (!Dispatcher.CheckAccess())
                         {
@@ -106,11 +106,11 @@ namespace Fingerprint.PageView
                     }
                     result = FPManagerAPI.CSGetImage(VariableList.nAddr);// 獲取影像    
 
-                    // Results -1, -2 and 1 abort the whole enrollment; the error popup is skipped
-                    // when the stop flag caused the exit.
+                    // Results -1, -2 and PS_COMM_ERR abort the whole enrollment; the error popup is
+                    // skipped when the stop flag caused the exit.
                     if (g_bStop || (result == -1) ||
                         (result == -2) ||
-                        (result == 1))
+                        (result == VariableList.PS_COMM_ERR))
                     {
                         if (g_bStop == false)
                         {
@@ -143,7 +143,7 @@ namespace Fingerprint.PageView
                 // Each capture goes into the buffer numbered by its step, 1 to 10. On failure step
                 // is not advanced, so the same position is captured again.
                 result = FPManagerAPI.CSGenChar(VariableList.nAddr, step);
-                if (result != 0)
+                if (result != VariableList.PS_OK)
                 {
                     if (!Dispatcher.CheckAccess())
                     {
@@ -174,7 +174,7 @@ namespace Fingerprint.PageView
                         ShowFingerStep(step);
                     }
                     result = FPManagerAPI.CSRegModule(VariableList.nAddr);
-                    if (result != 0)
+                    if (result != VariableList.PS_OK)
                     {
                         // A merge or store failure restarts from the first capture, so every
                         // buffer is refilled.
@@ -185,8 +185,8 @@ namespace Fingerprint.PageView
                     {
                         // The merged template is stored from buffer 1 into the free slot found
                         // above.
-                        result = FPManagerAPI.CSStoreChar(VariableList.nAddr, 1, empidx);
-                        if (result != 0)
+                        result = FPManagerAPI.CSStoreChar(VariableList.nAddr, VariableList.CHAR_BUFFER_A, empidx);
+                        if (result != VariableList.PS_OK)
                         {
                             step = 1;
                             Dispatcher.Invoke(DispatcherPriority.Normal, new Action<string>(ShowPopupMessage), Application.Current.FindResource("WriteFingerError").ToString());

@@ -45,10 +45,10 @@ namespace Fingerprint.PageView
                 //開始辨識指紋
                 rst = FPManagerAPI.CSGetImage(VariableList.nAddr);
 
-                while (rst != 0)
+                while (rst != VariableList.PS_OK)
                 {
                     rst = FPManagerAPI.CSGetImage(VariableList.nAddr);
-                    if (VariableList.g_bStop == true || rst == -1 || rst == -2 || rst == 1)
+                    if (VariableList.g_bStop == true || rst == -1 || rst == -2 || rst == VariableList.PS_COMM_ERR)
                     {
                         if (!VariableList.g_bStop)
                         {
@@ -68,7 +68,7 @@ namespace Fingerprint.PageView
 
                 //指紋存入暫存器A
                 rst = FPManagerAPI.CSGenChar(VariableList.nAddr, VariableList.CHAR_BUFFER_A);
-                if (rst != 0)
+                if (rst != VariableList.PS_OK)
                 {
                     if (!Dispatcher.CheckAccess())
                     {
@@ -83,7 +83,7 @@ namespace Fingerprint.PageView
                 //搜尋指紋所在的ID
                 int score;
                 rst = FPManagerAPI.CSSearch(VariableList.nAddr, VariableList.CHAR_BUFFER_A, 0, VariableList.g_iMBMax, out ID, out score);
-                if (rst != 0)
+                if (rst != VariableList.PS_OK)
                 {
                     if (!Dispatcher.CheckAccess())
                     {
